@@ -71,7 +71,7 @@ namespace InGameHostLibrary
                 string resourceName = new AssemblyName(e.Name).Name;
                 string path = currentAssembly.GetName().Name + ".Resources." + resourceName + ".dll";
 
-                using (Stream stream = currentAssembly.GetManifestResourceStream(path))
+                using (System.IO.Stream stream = currentAssembly.GetManifestResourceStream(path))
                 {
                     // Each embedded assembly is loaded from the resources only the first time its
                     // name is requested. Later requests for the same name, or names with no
