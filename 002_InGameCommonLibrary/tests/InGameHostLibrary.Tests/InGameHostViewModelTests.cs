@@ -21,19 +21,16 @@ namespace InGameHostLibrary.Tests
         public InGameHostViewModelTests()
         {
             Registry.CurrentUser.DeleteSubKeyTree(RegistryRoot, false);
+
+            // Mono gives the assembly's folder as "file:/abs/dir", a relative path: a symlink named
+            // "file:" to "/" in the current directory, outside the searched folder, resolves it.
             Directory.CreateDirectory(Path.Combine(folder, "cwd"));
+            Process.Start(new ProcessStartInfo("ln", "-s / file:") { WorkingDirectory = Path.Combine(folder, "cwd"), UseShellExecute = false }).WaitForExit();
         }
 
         private InGameHostViewModel createViewModel()
         {
-            // Mono gives the assembly's folder as "file:/abs/dir", a relative path: a symlink named
-            // "file:" to "/" in the current directory, outside the searched folder, resolves it.
-            string cwd = Path.Combine(folder, "cwd");
-            if (!File.Exists(Path.Combine(cwd, "file:")))
-            {
-                Process.Start(new ProcessStartInfo("ln", "-s / file:") { WorkingDirectory = cwd, UseShellExecute = false }).WaitForExit();
-            }
-            Directory.SetCurrentDirectory(cwd);
+            Directory.SetCurrentDirectory(Path.Combine(folder, "cwd"));
 
             var viewModel = new InGameHostViewModel();
             // Mono maps backslashes only in absolute paths: point the view model at this test's folder.
