@@ -312,7 +312,7 @@ namespace InGameHost
                 }
             };
 
-            LiveStreamView.PreviewMouseDown += (object sender, MouseButtonEventArgs e) =>
+            LiveStreamView.PreviewMouseDown += async (object sender, MouseButtonEventArgs e) =>
             {
                 ListView view = sender as ListView;
                 Button button = FindVisualChildren<Button>(view, e);
@@ -335,7 +335,7 @@ namespace InGameHost
 
                     try
                     {
-                        hostViewModel.SendOverlayVideoUrlAsync(selected);
+                        await hostViewModel.SendOverlayVideoUrlAsync(selected);
                     }catch(Exception)
                     {
                         this.WarningDialog = new WarningWindow(ServiceOnFailedText, false, null, null);
@@ -552,7 +552,7 @@ namespace InGameHost
             base.OnClosing(e);
         }
 
-        private void LiveStreamViewItemDeleteButton_Click(object sender, System.Windows.RoutedEventArgs e)
+        private async void LiveStreamViewItemDeleteButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             var button = (System.Windows.Controls.Button)sender;
 
@@ -574,7 +574,7 @@ namespace InGameHost
                 removedItemClone.Url = "";
                 try
                 {
-                    hostViewModel.SendOverlayVideoUrlAsync(removedItemClone);
+                    await hostViewModel.SendOverlayVideoUrlAsync(removedItemClone);
                 }
                 catch (Exception)
                 {
@@ -585,7 +585,7 @@ namespace InGameHost
             }
         }
 
-        private void LiveStreamView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async void LiveStreamView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.AddedItems == null || e.AddedItems.Count == 0)
             {
@@ -601,7 +601,7 @@ namespace InGameHost
 
             try
             {
-                hostViewModel.SendOverlayVideoUrlAsync(selected);
+                await hostViewModel.SendOverlayVideoUrlAsync(selected);
             }
             catch (Exception)
             {

@@ -25,6 +25,7 @@ namespace InGameCommonLibrary
           // Stored as a DWORD, which GetRegKey's int cast expects when reading it back.
           regKey.SetValue(valueName, data, RegistryValueKind.DWord);
           retSuccess = true;
+          regKey.Close();
         }
       }
       catch (Exception)

@@ -75,7 +75,8 @@ namespace InGameHostLibrary
                 {
                     // Each embedded assembly is loaded from the resources only the first time its
                     // name is requested. Later requests for the same name, or names with no
-                    // embedded resource, fall through to a normal load by full name.
+                    // embedded resource, get the assembly already loaded under that name, or null
+                    // when there is none. Loading by name here would raise this event again.
                     if (stream != null && loadedAssemblyName.Where((l) =>
                     {
                         return l.Equals(resourceName);
@@ -89,7 +90,7 @@ namespace InGameHostLibrary
                     }
                     else
                     {
-                        return Assembly.Load(e.Name);
+                        return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault((a) => a.GetName().Name.Equals(resourceName));
                     }
                 }
             });
@@ -634,15 +635,15 @@ namespace InGameHostLibrary
         {
             try
             {
-                // A blank or missing file name falls back to Default.xml. The name is always
+                // A blank or missing file name falls back to Default.xml. A relative name is
                 // resolved against CurrentDirectory.
-                if(string.IsNullOrWhiteSpace(fileName) || !File.Exists(fileName))
+                if(string.IsNullOrWhiteSpace(fileName) || !File.Exists(System.IO.Path.Combine(CurrentDirectory, fileName)))
                 {
                     fileName = "Default.xml";
                 }
 
                 System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
-                xml.Load(CurrentDirectory + "\\" + fileName);
+                xml.Load(System.IO.Path.Combine(CurrentDirectory, fileName));
 
                 System.Xml.XmlElement defaultVideoListElement = xml.GetElementsByTagName("DefaultVideoList")[0] as System.Xml.XmlElement;
                 foreach (System.Xml.XmlNode node in defaultVideoListElement.GetElementsByTagName("DefaultVideo"))
