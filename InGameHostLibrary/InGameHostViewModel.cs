@@ -118,7 +118,7 @@ namespace InGameHostLibrary
         /// <param name="visual">Main window</param>
         public void OnInitialized(System.Windows.Media.Visual visual)
         {
-            if (visual == null || visual == null)
+            if (visual == null)
             {
                 throw new ArgumentException("Parameter must be Visual likes FrameworkElement.");
             }
@@ -214,8 +214,8 @@ namespace InGameHostLibrary
                 System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
                 xml.Load(InGameDirectory + "\\Supports.xml");
 
-                System.Xml.XmlElement videoListElement = xml.GetElementsByTagName("SupportedGameList")[0] as System.Xml.XmlElement;
-                foreach (System.Xml.XmlNode node in videoListElement.GetElementsByTagName("SupportedGame"))
+                System.Xml.XmlElement supportedGameListElement = xml.GetElementsByTagName("SupportedGameList")[0] as System.Xml.XmlElement;
+                foreach (System.Xml.XmlNode node in supportedGameListElement.GetElementsByTagName("SupportedGame"))
                 {
                     string id = node.Attributes["id"].Value;
                     string iconPath = node.Attributes["iconpath"].Value;
@@ -260,12 +260,12 @@ namespace InGameHostLibrary
                     game.SupportCondition = supportCondition;
 
                     // Duplicate game ids are skipped, so the first entry in the file wins.
-                    var count = supportedGameCollection.Where((g) =>
+                    var sameIdGames = supportedGameCollection.Where((g) =>
                     {
                         return g.Id.Equals(id);
                     });
 
-                    if (count.Count() == 0)
+                    if (sameIdGames.Count() == 0)
                     {
                         supportedGameCollection.Add(game);
                     }
@@ -381,9 +381,9 @@ namespace InGameHostLibrary
         private Process getProcessInstance(string proc_name)
         {
             // Takes the first process with this name. The name must be given without an extension.
-            var mProc = Process.GetProcessesByName(proc_name);
+            var processes = Process.GetProcessesByName(proc_name);
 
-            foreach (var proc in mProc)
+            foreach (var proc in processes)
             {
                 return proc;
             }
@@ -475,9 +475,7 @@ namespace InGameHostLibrary
                         // The medium thumbnail is preferred, and the default one is used only when
                         // the medium URL is blank.
                         string thumbnail = string.IsNullOrWhiteSpace(video.Snippet.Thumbnails.Medium.Url) ? video.Snippet.Thumbnails.Default__.Url : video.Snippet.Thumbnails.Medium.Url;
-                        LiveStream liveStream = LiveStream.CreateLiveStream(video.Id, video.Snippet.Title, video.Snippet.ChannelTitle, thumbnail, video.Snippet.ChannelId, "Youtube", "Video", url);
-
-                        return liveStream;
+                        return LiveStream.CreateLiveStream(video.Id, video.Snippet.Title, video.Snippet.ChannelTitle, thumbnail, video.Snippet.ChannelId, "Youtube", "Video", url);
                     }
                 }
 
@@ -494,8 +492,7 @@ namespace InGameHostLibrary
                         {
                             // For live Twitch streams, the channel name serves as both the stream
                             // id and the channel.
-                            LiveStream liveStream = LiveStream.CreateLiveStream(live.Channel.Name, live.Channel.Status, live.Channel.DisplayName, ((Dictionary<string, object>)live.Preview)["medium"].ToString(), live.Channel.Name, "Twitch", "Live", url);
-                            return liveStream;
+                            return LiveStream.CreateLiveStream(live.Channel.Name, live.Channel.Status, live.Channel.DisplayName, ((Dictionary<string, object>)live.Preview)["medium"].ToString(), live.Channel.Name, "Twitch", "Live", url);
                         }
                         else if (null != links)
                         {
@@ -503,8 +500,7 @@ namespace InGameHostLibrary
 
                             if (null != channel && null != channel.Name)
                             {
-                                LiveStream liveStream = LiveStream.CreateLiveStream(channel.Name, channel.Status, channel.DisplayName, channel.Banner, channel.Name, "Twitch", "Offline", url);
-                                return liveStream;
+                                return LiveStream.CreateLiveStream(channel.Name, channel.Status, channel.DisplayName, channel.Banner, channel.Name, "Twitch", "Offline", url);
                             }
                         }
                     }
@@ -684,10 +680,10 @@ namespace InGameHostLibrary
             {
                 if (videoListKey != null && videoListKey.GetSubKeyNames() != null)
                 {
-                    var count = videoListKey.GetSubKeyNames();
-                    liveStreams = new LiveStream[count.Length];
+                    var subKeyNames = videoListKey.GetSubKeyNames();
+                    liveStreams = new LiveStream[subKeyNames.Length];
 
-                    foreach (string key in count)
+                    foreach (string key in subKeyNames)
                     {
                         string stringValue = "";
                         int intValue = 0;
@@ -850,9 +846,7 @@ namespace InGameHostLibrary
             serviceProc = getProcessInstance(serviceName);
             // This blocks on .Result, so it is meant to run on the worker task started by
             // WaitInGameProcessStartupAsync.
-            bool bret = (serviceProc != null) && sendServicePipeMessageAsync("test").Result;
-
-            return bret;
+            return (serviceProc != null) && sendServicePipeMessageAsync("test").Result;
         }
 
         /// <summary>Are necessary window process good for sampling operation?</summary>
