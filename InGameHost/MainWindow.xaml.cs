@@ -129,7 +129,7 @@ namespace InGameHost
 
             hostViewModel.OnEnvironmentNotifyFromService += (sender, e) => {
 
-                var isWin10XP = (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1);
+                var isWin8 = (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor > 1);
                 var isWinHigher = (Environment.OSVersion.Version.Major > 6);
 
                 //  index indicated what environment need warning
@@ -140,7 +140,7 @@ namespace InGameHost
 
                 if ((int)sender == 0)
                 {
-                    if (isWin10XP)
+                    if (isWin8)
                     {
                         this.WarningDialog = new WarningWindow(WindowsUpdateFlashPlayerText, true, "Windows Update", new Uri(System.Environment.GetFolderPath(Environment.SpecialFolder.System) + "/rundll32.exe url.dll,FileProtocolHandler wuapp.exe"));
                     }
@@ -161,7 +161,7 @@ namespace InGameHost
 
                 if ((int)sender == 1)
                 {
-                    if (isWin10XP)
+                    if (isWin8)
                     {
                         this.WarningDialog = new WarningWindow(WindowsUpdateFlashPlayerText, true, "Windows Update", new Uri(System.Environment.GetFolderPath(Environment.SpecialFolder.System) + "/rundll32.exe url.dll,FileProtocolHandler wuapp.exe"));
                     }
@@ -226,8 +226,8 @@ namespace InGameHost
 
                 this.LiveStreamView.SelectionChanged += LiveStreamView_SelectionChanged;
 
-                var liveStram = LiveStreamView.SelectedItem as LiveStream;
-                hostViewModel.SendServiceStartAsync(liveStram).ContinueWith(antecedent =>
+                var liveStream = LiveStreamView.SelectedItem as LiveStream;
+                hostViewModel.SendServiceStartAsync(liveStream).ContinueWith(antecedent =>
                 {
                     if (!antecedent.Result)
                     {
@@ -284,14 +284,14 @@ namespace InGameHost
                 {
                     try
                     {
-                        var tempIndex = await hostViewModel.AddLiveStreamFromUrlAsync(url);
-                        if (tempIndex != -1)
+                        var existingIndex = await hostViewModel.AddLiveStreamFromUrlAsync(url);
+                        if (existingIndex != -1)
                         {
                             this.WarningDialog = new WarningWindow(VideoIsExistedText, false, null, null);
                             this.WarningDialog.Owner = this;
                             this.WarningDialog.ShowDialog();
 
-                            this.LiveStreamView.SelectedItem = this.LiveStreamView.Items[tempIndex];
+                            this.LiveStreamView.SelectedItem = this.LiveStreamView.Items[existingIndex];
                             this.LiveStreamView.ScrollIntoView(this.LiveStreamView.SelectedItem);
                         }else
                         {
@@ -327,7 +327,7 @@ namespace InGameHost
 
                 if (item != null && item.IsSelected)
                 {
-                    var selected = item.Content is LiveStream ? item.Content as LiveStream : null;
+                    var selected = item.Content as LiveStream;
                     if (selected == null)
                     {
                         return;
@@ -568,8 +568,8 @@ namespace InGameHost
             //when user delete item, just remove it from live stream collection 
             hostViewModel.RemoveLiveStream(removedItemClone.Id);
 
-            var selectedItem = this.LiveStreamView.SelectedItem != null ? this.LiveStreamView.SelectedItem as LiveStream : null;
-            if (selectedItem == null || removedItemClone.Id.Equals(selectedItem.Id) == true )
+            var selectedItem = this.LiveStreamView.SelectedItem as LiveStream;
+            if (selectedItem == null || removedItemClone.Id.Equals(selectedItem.Id) )
             {
                 removedItemClone.Url = "";
                 try
@@ -593,7 +593,7 @@ namespace InGameHost
             }
 
             ListView view = sender as ListView;
-            var selected = view.SelectedItem != null ? view.SelectedItem as LiveStream : null;
+            var selected = view.SelectedItem as LiveStream;
             if (selected == null)
             {
                 return;
